@@ -73,6 +73,7 @@ namespace BackupUtility
             global.TotalFilesSize = 0;
             global.CurTotalFilescnt = 1;
             global.isfailed = false;
+            global.isbreak = false;
             response.IsSuccess = false;
             backup.SyncFilescnt(settingsInfo);
             label_P.Content = "Loading...";
@@ -389,7 +390,11 @@ namespace BackupUtility
 
         private void button_step1_cancel_Click(object sender, RoutedEventArgs e)
         {
-            timer1.Stop();
+            timer.Stop();
+            global.ispause = false;
+            global.TotalFilesSize = 0;
+            // isbreak is the stop signal read by the copy; a paused copy waits on ispause.
+            global.isbreak = true;
             this.Close();
         }
 

@@ -202,7 +202,7 @@ namespace BackupUtility
             else
             {
                 backup.TotalFilesSize = backup.TotalFilesSize;
-                label_filesizeV.Content = backup.TotalFilesSize + "KB";
+                label_filesizeV.Content = backup.TotalFilesSize + "B";
 
                 
             }
