@@ -70,6 +70,7 @@ namespace BackupUtility
                 System.Environment.Exit(System.Environment.ExitCode);
             }
             global.isstart = true;
+            SetNotifyIcon();
         }
         /// <summary>
         /// On first run this stores the current OS culture and sets initialLangue, so later runs
