@@ -72,39 +72,31 @@ namespace BackupUtility
             }
         }
 
-        /// <summary>
-        /// Copies into BackupToDirectory\BackupName: each source folder as a folder of its own name
-        /// with its whole tree, each source file straight into it.
-        /// </summary>
         public BackupResponseInfo BackupFiles(BackupSetInfo info)
         {
-            BackupResponseInfo response = new BackupResponseInfo();
+            return CopyFiles(BackupCopies(info));
+        }
+
+        /// <summary>
+        /// Into BackupToDirectory\BackupName: each source folder as a folder of its own name with
+        /// its whole tree, each source file straight into it.
+        /// </summary>
+        IEnumerable<KeyValuePair<string, string>> BackupCopies(BackupSetInfo info)
+        {
             string target = Path.Combine(info.BackupToDirectory, info.BackupName);
-            try
+            foreach (string directory in info.BackupDirectories)
             {
-                foreach (string directory in info.BackupDirectories)
+                // Source folders end in a backslash, so it is trimmed to find their name.
+                string folder = Path.Combine(target, Path.GetFileName(directory.TrimEnd('\\', Path.DirectorySeparatorChar)));
+                foreach (string file in Directory.GetFiles(directory, "*", SearchOption.AllDirectories))
                 {
-                    // Source folders end in a backslash, so it is trimmed to find their name.
-                    string folder = Path.Combine(target, Path.GetFileName(directory.TrimEnd('\\', Path.DirectorySeparatorChar)));
-                    foreach (string file in Directory.GetFiles(directory, "*", SearchOption.AllDirectories))
-                    {
-                        if (!CopyFile(file, Path.Combine(folder, RelativePath(directory, file))))
-                            return response;
-                    }
+                    yield return new KeyValuePair<string, string>(file, Path.Combine(folder, RelativePath(directory, file)));
                 }
-                foreach (string file in info.BackupFiles)
-                {
-                    if (!CopyFile(file, Path.Combine(target, Path.GetFileName(file))))
-                        return response;
-                }
-                response.IsSuccess = true;
             }
-            catch (Exception ex)
+            foreach (string file in info.BackupFiles)
             {
-                global.isfailed = true;
-                response.Message = ex.Message;
+                yield return new KeyValuePair<string, string>(file, Path.Combine(target, Path.GetFileName(file)));
             }
-            return response;
         }
 
         /// <summary>
@@ -126,22 +118,15 @@ namespace BackupUtility
 
         public BackupResponseInfo SyncFiles(BackupSetInfo info)
         {
-            BackupResponseInfo response = new BackupResponseInfo();
-            try
+            return CopyFiles(SyncCopies(info));
+        }
+
+        IEnumerable<KeyValuePair<string, string>> SyncCopies(BackupSetInfo info)
+        {
+            foreach (string file in FilesToSync(info))
             {
-                foreach (string file in FilesToSync(info))
-                {
-                    if (!CopyFile(file, SyncTarget(info, file)))
-                        return response;
-                }
-                response.IsSuccess = true;
+                yield return new KeyValuePair<string, string>(file, SyncTarget(info, file));
             }
-            catch (Exception ex)
-            {
-                global.isfailed = true;
-                response.Message = ex.Message;
-            }
-            return response;
         }
 
         /// <summary>
@@ -170,23 +155,37 @@ namespace BackupUtility
         }
 
         /// <summary>
-        /// Waits while paused, then copies one file with the source's last write time and advances
-        /// the counters. Answers false without copying once Cancel has set isbreak.
+        /// Copies each source to its destination with the source's last write time, advancing the
+        /// counters after each file. Before each file it waits while paused and stops, without
+        /// failing, once Cancel has set isbreak. An error sets isfailed and gives its message.
         /// </summary>
-        bool CopyFile(string source, string destination)
+        BackupResponseInfo CopyFiles(IEnumerable<KeyValuePair<string, string>> copies)
         {
-            while (global.ispause)
+            BackupResponseInfo response = new BackupResponseInfo();
+            try
             {
-                Thread.Sleep(100);
+                foreach (KeyValuePair<string, string> copy in copies)
+                {
+                    while (global.ispause)
+                    {
+                        Thread.Sleep(100);
+                    }
+                    if (global.isbreak)
+                        return response;
+                    Directory.CreateDirectory(Path.GetDirectoryName(copy.Value));
+                    File.Copy(copy.Key, copy.Value, true);
+                    File.SetLastWriteTimeUtc(copy.Value, File.GetLastWriteTimeUtc(copy.Key));
+                    global.CurTotalFilescnt++;
+                    global.TotalFilesSize += (ulong)new FileInfo(copy.Key).Length;
+                }
+                response.IsSuccess = true;
             }
-            if (global.isbreak)
-                return false;
-            Directory.CreateDirectory(Path.GetDirectoryName(destination));
-            File.Copy(source, destination, true);
-            File.SetLastWriteTimeUtc(destination, File.GetLastWriteTimeUtc(source));
-            global.CurTotalFilescnt++;
-            global.TotalFilesSize += (ulong)new FileInfo(source).Length;
-            return true;
+            catch (Exception ex)
+            {
+                global.isfailed = true;
+                response.Message = ex.Message;
+            }
+            return response;
         }
 
         /// <summary>
