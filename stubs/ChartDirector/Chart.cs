@@ -1,6 +1,5 @@
 // Stand-in for the ChartDirector charting library: only the members that Diskinfo calls. It checks
 // no licence code and draws a plain pie chart with System.Drawing.
-using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -28,7 +27,7 @@ namespace ChartDirector
         int radius;
         double[] data = new double[0];
         string[] labels = new string[0];
-        List<int> colors = new List<int>();
+        int[] colors = new int[0];
         string labelFont = "Arial";
         double labelSize = 8;
         int labelColor = 0;
@@ -63,7 +62,7 @@ namespace ChartDirector
         /// </summary>
         public void setColors(int paletteEntry, int[] colors)
         {
-            this.colors = new List<int>(colors);
+            this.colors = colors;
         }
 
         public void setLabelStyle(string font, double size, int color)
@@ -98,7 +97,7 @@ namespace ChartDirector
                 for (int i = 0; i < data.Length && total > 0; i++)
                 {
                     float sweep = (float)(data[i] / total * 360);
-                    using (Brush slice = new SolidBrush(ToColor(i < colors.Count ? colors[i] : 0x808080)))
+                    using (Brush slice = new SolidBrush(ToColor(i < colors.Length ? colors[i] : 0x808080)))
                         g.FillPie(slice, pie, start, sweep);
                     if (i < labels.Length && sweep > 0)
                     {
