@@ -123,10 +123,10 @@ namespace BackupUtility
                 {
                     if (cnt == 0 && curTotalFilesSize != global.TotalFilesSize)
                     {
-                        // Remaining bytes divided by bytes per second, all in integer math. For
-                        // example, 1000 MB total with 200 MB done in 40 s gives 5 MB/s, and 800 /
-                        // 5 = 160 s.
-                        copytime = (settingsInfo.longBackupFilesize - global.TotalFilesSize) / (global.TotalFilesSize / dt_uspendtime);
+                        // Remaining bytes times elapsed seconds over copied bytes, all in integer
+                        // math. For example, 1000 MB total with 200 MB done in 40 s gives 800 * 40
+                        // / 200 = 160 s.
+                        copytime = (settingsInfo.longBackupFilesize - global.TotalFilesSize) * dt_uspendtime / global.TotalFilesSize;
                         curTotalFilesSize = global.TotalFilesSize;
                         cnt++;
                     }
@@ -140,8 +140,10 @@ namespace BackupUtility
                         {
                             cnt++;
                         }
-                        // Between recomputations the estimate counts down one second per tick.
-                        copytime = copytime - 1;
+                        // Between recomputations the estimate counts down one second per tick, to
+                        // zero at the least.
+                        if (copytime > 0)
+                            copytime = copytime - 1;
                     }
                     // Holds the estimate at one second instead of zero while files remain.
                     // BackupFilecnt must parse as an integer or Convert.ToInt32 throws.
@@ -151,22 +153,22 @@ namespace BackupUtility
                     }
                     int Estimated_sec = (int)copytime;
                     TimeSpan timeSpan = TimeSpan.FromSeconds(Estimated_sec);
-                    string timeText = timeSpan.ToString(@"hh' 小時 'mm' 分鐘 'ss' 秒 '");
+                    string timeText = timeSpan.ToString(@"d' 天 'hh' 小時 'mm' 分鐘 'ss' 秒 '");
                     if (global.langue == "zh-TW")
                     {
-                        timeText = timeSpan.ToString(@"hh' 小時 'mm' 分鐘 'ss' 秒 '");
+                        timeText = timeSpan.ToString(@"d' 天 'hh' 小時 'mm' 分鐘 'ss' 秒 '");
                     }
                     else if (global.langue == "zh-CN")
                     {
-                        timeText = timeSpan.ToString(@"hh' 小時 'mm' 分鐘 'ss' 秒 '");
+                        timeText = timeSpan.ToString(@"d' 天 'hh' 小時 'mm' 分鐘 'ss' 秒 '");
                     }
                     else if (global.langue == "en-US")
                     {
-                        timeText = timeSpan.ToString(@"hh' Hours 'mm' Min 'ss' Sec '");
+                        timeText = timeSpan.ToString(@"d' Day 'hh' Hours 'mm' Min 'ss' Sec '");
                     }
                     else
                     {
-                        timeText = timeSpan.ToString(@"hh' Hours 'mm' Min 'ss' Sec '");
+                        timeText = timeSpan.ToString(@"d' Day 'hh' Hours 'mm' Min 'ss' Sec '");
                     }
                     label_EstimatedV.Content = timeText;
 
@@ -268,8 +270,9 @@ namespace BackupUtility
         /// <summary>
         /// Starts the copy on its own pool thread, then polls every 500 ms and reports the
         /// file-count percentage, e.g. 30 of 120 files gives 25. The loop ends when the count
-        /// reaches the total or the sync reports success, and 100 is always reported last. If the
-        /// total is 0, the loop exits after one pass because the current count starts at 1.
+        /// reaches the total or the sync succeeds, fails or is cancelled, and 100 is always reported
+        /// last. If the total is 0, the loop exits after one pass because the current count starts
+        /// at 1.
         /// </summary>
         private void worker_DoWork(object sender, DoWorkEventArgs e)
         {           
@@ -295,7 +298,8 @@ namespace BackupUtility
                     else
                         progressValue = 0;
                     System.Threading.Thread.Sleep(500);
-                } while ((global.CurTotalFilescnt < (ulong)Convert.ToInt32(global.SnycTotalFilescnt)) && (response.IsSuccess != true));
+                } while ((global.CurTotalFilescnt < (ulong)Convert.ToInt32(global.SnycTotalFilescnt)) && (response.IsSuccess != true)
+                    && (global.isfailed != true) && (global.isbreak != true));
 
                 progressValue = 100;
                 (sender as BackgroundWorker).ReportProgress((int)progressValue);                         

@@ -97,13 +97,13 @@ namespace BackupUtility
             }
             foreach (DriveInfo drive in DriveInfo.GetDrives())
             {
-                if (drive.IsReady && drive.Name == drivesname)
+                if (drive.IsReady && string.Equals(drive.Name, drivesname, StringComparison.OrdinalIgnoreCase))
                 {
                     // Bytes become KB, and each step divides again while the value is above 1024,
                     // truncating. For example, 5,000,000 KB gives 4882 MB, then 4, shown as "4GB".
-                    // A value of 1024 KB or less keeps the one-space unit string.
+                    // A value of 1024 KB or less is shown in KB.
                     Backupdiskspace=drive.AvailableFreeSpace/1024;
-                    if (Backupdiskspace > 1024)
+                    if (Backupdiskspace <= 1024)
                     {
                         str = "KB";
                     }
@@ -179,10 +179,10 @@ namespace BackupUtility
                     // tick.
                     if (cnt == 0 && (curTotalFilesSize != BackupUtility.global.TotalFilesSize))
                     {
-                        // Remaining bytes divided by the average bytes per second, in integer
+                        // Remaining bytes times elapsed seconds over copied bytes, in integer
                         // arithmetic. For example, 1000 MB total and 200 MB done after 40 s gives
-                        // 5 MB/s and 800 / 5 = 160 s.
-                        copytime = (settingsInfo.longBackupFilesize - BackupUtility.global.TotalFilesSize) / (BackupUtility.global.TotalFilesSize / spentime_all);
+                        // 800 * 40 / 200 = 160 s.
+                        copytime = (settingsInfo.longBackupFilesize - BackupUtility.global.TotalFilesSize) * spentime_all / BackupUtility.global.TotalFilesSize;
                         curTotalFilesSize = BackupUtility.global.TotalFilesSize;//目前filesize
                         cnt++;
                     }
@@ -196,7 +196,8 @@ namespace BackupUtility
                         {
                             cnt++;
                         }
-                        copytime -= 1;
+                        if (copytime > 0)
+                            copytime -= 1;
                     }
                     // While files remain, the estimate is held at one second instead of reaching
                     // zero.
@@ -218,24 +219,24 @@ namespace BackupUtility
                     return;
                 }
                 TimeSpan time = TimeSpan.FromSeconds(ETA);
-                // The hh format shows hours 0–23 only and drops whole days, so 90000 s appears as
-                // "01 Hours 00 Min 00 Sec".
-                string tip = time.ToString(@"hh' 小時 'mm' 分鐘 'ss'秒 '");
+                // hh shows hours 0–23 only, so whole days go before them: 90000 s appears as
+                // "1 Day 01 Hours 00 Min 00 Sec".
+                string tip = time.ToString(@"d' 天 'hh' 小時 'mm' 分鐘 'ss'秒 '");
                 if (BackupUtility.global.langue == "zh-TW")
                 {
-                    tip = time.ToString(@"hh' 小時 'mm' 分鐘 'ss' 秒'");
+                    tip = time.ToString(@"d' 天 'hh' 小時 'mm' 分鐘 'ss' 秒'");
                 }
                 else if (BackupUtility.global.langue == "zh-CN")
                 {
-                    tip = time.ToString(@"hh' 小時 'mm' 分鐘 'ss' 秒'");
+                    tip = time.ToString(@"d' 天 'hh' 小時 'mm' 分鐘 'ss' 秒'");
                 }
                 else if (BackupUtility.global.langue == "en-US")
                 {
-                    tip = time.ToString(@"hh' Hours 'mm' Min 'ss' Sec'");
+                    tip = time.ToString(@"d' Day 'hh' Hours 'mm' Min 'ss' Sec'");
                 }
                 else
                 {
-                    tip = time.ToString(@"hh' Hours 'mm' Min 'ss' Sec'");
+                    tip = time.ToString(@"d' Day 'hh' Hours 'mm' Min 'ss' Sec'");
                 }
                 label_EstimatedV.Content = tip;
                 #endregion
@@ -300,7 +301,8 @@ namespace BackupUtility
 
         /// <summary>
         /// Starts the copy on a pool thread, then polls every 500 ms until the copied count reaches
-        /// BackupFilecnt. A final 100 is reported at the end.
+        /// BackupFilecnt, or the backup succeeds, fails or is cancelled. A final 100 is reported at
+        /// the end.
         /// </summary>
         private void worker_DoWork(object sender, DoWorkEventArgs e)
         {
@@ -322,7 +324,8 @@ namespace BackupUtility
                 (sender as BackgroundWorker).ReportProgress((int)progress);
                 System.Threading.Thread.Sleep(500);
 
-            } while (BackupUtility.global.CurTotalFilescnt < (ulong)Convert.ToInt32(settingsInfo.BackupFilecnt));
+            } while (BackupUtility.global.CurTotalFilescnt < (ulong)Convert.ToInt32(settingsInfo.BackupFilecnt)
+                && response.IsSuccess != true && BackupUtility.global.isfailed != true && !worker.CancellationPending);
             
             progress = 100.0f;
             (sender as BackgroundWorker).ReportProgress((int)progress);
