@@ -134,7 +134,7 @@ namespace BackupUtility
                     {
                         drivesname = bs.BackupToDirectory;
                     }
-                    if (drive.IsReady && drive.Name == drivesname)
+                    if (drive.IsReady && string.Equals(drive.Name, drivesname, StringComparison.OrdinalIgnoreCase))
                     {
                         if (!Directory.Exists(this.textBox_source.Text) || !Directory.Exists(this.textBox_destination.Text))
                         {

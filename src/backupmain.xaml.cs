@@ -163,7 +163,7 @@ namespace BackupUtility
                             // absent.
                             if (info2.IsReady)
                             {
-                                if (info2.Name == dir)
+                                if (string.Equals(info2.Name, dir, StringComparison.OrdinalIgnoreCase))
                                 {
                                     size = (ulong)info2.AvailableFreeSpace;
                                     exitflag = true;
