@@ -192,7 +192,7 @@ namespace BackupUtility
                   label_AvailableV_GB.Content = v.ToString() + " Byte";
                   if (v >= 1024)
                   {
-                      tmp = (float)(v / 1024);
+                      tmp = (float)v / 1024;
                       label_AvailableV_GB.Content = tmp.ToString("F2") + " KB";
                   }
                   if (tmp >= 1024)

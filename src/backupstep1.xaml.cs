@@ -25,7 +25,7 @@ namespace BackupUtility
             textBox_worklabel.IsReadOnly = true;
             textBox_description.Text = bs.BackupDescription;
             @global.worklabel[0] = bs.BackupName;
-            @global.description[0] = bs.BackupName;
+            @global.description[0] = bs.BackupDescription;
             // A fresh 1024-slot list, so entries from an earlier task never remain; more than 1024
             // paths throw IndexOutOfRangeException.
             @global.backuplist = new string[1024];

@@ -237,7 +237,8 @@ namespace BackupUtility
                 {
                     foldername = foldername + @"\";
                 }
-                // A path that no longer exists is not added, but the totals are still redrawn.
+                // A path that no longer exists is not added, and the totals stay as they are:
+                // updateinfo would scale the already scaled total again.
                 if (Directory.Exists(foldername))
                 {
                     listView_filelist.Items.Add(foldername);
@@ -245,9 +246,9 @@ namespace BackupUtility
                     bs2.BackupDirectories.Add(foldername);
 
                     backup.BackupFilescnt(bs2);
-                }
 
-                updateinfo();
+                    updateinfo();
+                }
 
             }
         }
