@@ -140,8 +140,8 @@ namespace BackupUtility
                         {
                             cnt++;
                         }
-                        // Between recomputations the estimate counts down one second per tick, to
-                        // zero at the least.
+                        // Between recomputations the estimate counts down one second per tick and
+                        // stops at zero.
                         if (copytime > 0)
                             copytime = copytime - 1;
                     }
