@@ -3,7 +3,6 @@ using System.Resources;
 using System.Windows;
 using System.Windows.Controls;
 using System.Collections.Generic;
-using global = BackupUtility.global;
 using System.IO;
 
 namespace BackupUtility
@@ -13,8 +12,6 @@ namespace BackupUtility
     /// </summary>
     public partial class BackupMain : Window
     {
-        int langue = 0;
-
         Backup backup = new Backup();
         CulturesHelper Cul = new CulturesHelper();
 

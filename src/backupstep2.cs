@@ -201,7 +201,6 @@ namespace BackupUtility
             }
             else
             {
-                backup.TotalFilesSize = backup.TotalFilesSize;
                 label_filesizeV.Content = backup.TotalFilesSize + "B";
 
                 
