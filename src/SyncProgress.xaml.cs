@@ -281,7 +281,7 @@ namespace BackupUtility
                 ThreadPool.QueueUserWorkItem(delegate(object o)
                 {
                     // per avoid thread block
-                    this.test();
+                    this.RunSync();
                     return;
                 });
 
@@ -308,7 +308,7 @@ namespace BackupUtility
         /// Runs the whole sync synchronously on a pool thread, then updates the buttons on the UI
         /// thread. It passes 0 on success or failure and 1 otherwise.
         /// </summary>
-        private bool test()
+        private bool RunSync()
         {
 
             // Replacing the static response here is what the polling loop and the pause button

@@ -136,7 +136,7 @@ namespace BackupUtility
             timer.Interval = 1000;
             timer.Elapsed += new System.Timers.ElapsedEventHandler(timer_Elapsed);
             timer.Start();
-            // These flags are cleared before the worker starts, because the copy thread and test()
+            // These flags are cleared before the worker starts, because the copy thread and RunBackup()
             // read them.
             BackupUtility.global.isbreak = false;
             BackupUtility.global.isfailed = false;
@@ -309,7 +309,7 @@ namespace BackupUtility
             System.Threading.ThreadPool.QueueUserWorkItem(
                    delegate(object o)
                    {
-                       test();
+                       RunBackup();
                        return;
                    }
                 );
@@ -335,7 +335,7 @@ namespace BackupUtility
         /// Runs the whole backup synchronously on the pool thread. updateControl then gets 0 on
         /// success or when isfailed is set, and 1 otherwise.
         /// </summary>
-        private Boolean test()
+        private Boolean RunBackup()
         {
              
             response = backup.BackupFiles(settingsInfo);
