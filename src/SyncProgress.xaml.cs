@@ -194,22 +194,22 @@ namespace BackupUtility
         private void dtimer_Tick(object sender, EventArgs e)
         {
 
-            UInt64 ty1 = 0;
-            UInt64 ty2 = 0;
-            UInt64 ty3 = 0;
-            UInt64 ty4 = 0;
+            UInt64 old_filessize = 0;
+            UInt64 new_filessize = 0;
+            UInt64 filessize_persec = 0;
+            UInt64 remaining_sec = 0;
 
 
-            ty1 = global.TotalFilesSize;
+            old_filessize = global.TotalFilesSize;
             System.Threading.Thread.Sleep(1000);
-            ty2 = global.TotalFilesSize;
+            new_filessize = global.TotalFilesSize;
 
-            ty3 = ty2 - ty1;
-            ty4 = (settingsInfo.longBackupFilesize - global.TotalFilesSize) / ty3;
+            filessize_persec = new_filessize - old_filessize;
+            remaining_sec = (settingsInfo.longBackupFilesize - global.TotalFilesSize) / filessize_persec;
 
             dt_end = DateTime.Now;
             label_spendtimeV.Content = DateDiff(dt_start, dt_end);
-            label_EstimatedV.Content = ty4;
+            label_EstimatedV.Content = remaining_sec;
         }
         /// <summary>
         /// Duration() makes the difference absolute, so argument order does not matter. Languages

@@ -245,23 +245,23 @@ namespace BackupUtility
         
         private void dtimer_Tick(object sender , EventArgs e)
         {
-            ulong spentime_all = 0;
+            ulong filessize_persec = 0;
             ulong old_filessize = 0;
             ulong new_filessize = 0;
-            ulong speedratio = 0;
+            ulong remaining_sec = 0;
             old_filessize=BackupUtility.global.TotalFilesSize;
             System.Threading.Thread.Sleep(1000); //set update file size period
             new_filessize = BackupUtility.global.TotalFilesSize;
 
-            spentime_all = new_filessize - old_filessize;
+            filessize_persec = new_filessize - old_filessize;
 
-            speedratio = (settingsInfo.longBackupFilesize - BackupUtility.global.TotalFilesSize) / spentime_all;
+            remaining_sec = (settingsInfo.longBackupFilesize - BackupUtility.global.TotalFilesSize) / filessize_persec;
 
             dt_end = DateTime.Now;
             label_spendtimeV.Content = DateDiff(dt_start, dt_end);
 
 
-            label_EstimatedV.Content = speedratio;
+            label_EstimatedV.Content = remaining_sec;
         }
 
         /// <summary>
