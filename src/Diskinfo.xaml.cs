@@ -50,7 +50,7 @@ namespace BackupUtility
             int i;
             for (i = 0; i < 10; i++)
             {
-                if (ret = lpDLLCaltenoUSBDevice(i, szMessage, 4101))
+                if (ret = lpDLLCaltenoUSBDevice(i, szMessage, 0x1005))
                 {
                     bFind = true;
                     break;
@@ -75,7 +75,7 @@ namespace BackupUtility
             int i, j = 0;
             for (i = 0; i < 10; i++)
             {
-                if (ret = lpDLLCaltenoUSBDevice(i, szMessage, 4101))
+                if (ret = lpDLLCaltenoUSBDevice(i, szMessage, 0x1005))
                 {
                     bFind = true;
                     j = i;
@@ -115,7 +115,7 @@ namespace BackupUtility
             string s_t;
             foreach (DriveInfo d in DriveInfo.GetDrives())
             {
-                s_t = d.Name.ToString();
+                s_t = d.Name;
                 // The first character of the drive name, e.g. "E:\" gives 'E'.
                 char disk_letter = Convert.ToChar(s_t.Remove(1));
                 int ret = lpDLLCaltenoGetPhyno(disk_letter);
@@ -125,7 +125,7 @@ namespace BackupUtility
 
                   v = (UInt64)d.AvailableFreeSpace;
                   h2 = (UInt64)(d.TotalSize - d.AvailableFreeSpace);
-                  if (((object)d.DriveType).ToString() =="Removable")
+                  if (d.DriveType == DriveType.Removable)
                   {
                       if (global.langue == "zh-TW")
                       {
@@ -163,8 +163,8 @@ namespace BackupUtility
                           label_typeV.Content = "Fixed";
                       }
                   }
-                  label_MNV.Content = d.VolumeLabel.ToString();
-                  label_formatV.Content = d.DriveFormat.ToString();
+                  label_MNV.Content = d.VolumeLabel;
+                  label_formatV.Content = d.DriveFormat;
                   label_UsedV_GB.Content = h2.ToString() + " Byte";
                   // Each step divides by 1024 only if the previous step reached 1024, e.g.
                   // 3,221,225,472 bytes gives 3145728 KB, then 3072 MB, then 3.00 GB.

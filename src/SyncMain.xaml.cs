@@ -120,7 +120,7 @@ namespace BackupUtility
                 // no drive matches, check stays false and the sync is refused.
                 foreach (DriveInfo drive in DriveInfo.GetDrives())
                 {
-                    bs.BackupToDirectory = this.textBox_destination.Text.ToString();
+                    bs.BackupToDirectory = this.textBox_destination.Text;
                     int p = -1;         //D:\Backup
                     // The root is everything up to and including the first backslash, so
                     // "D:\Backup" gives "D:\" to compare with DriveInfo.Name. A path with no
@@ -160,8 +160,8 @@ namespace BackupUtility
 
             #region 1.磁碟空間檢查
 
-                bs.BackupToDirectory = this.textBox_destination.Text.ToString();
-                string path = this.textBox_source.Text.ToString();
+                bs.BackupToDirectory = this.textBox_destination.Text;
+                string path = this.textBox_source.Text;
                 // Only the current source folder should be counted and synced, so the lists from a
                 // previous click are cleared first.
                 bs.BackupDirectories.Clear();

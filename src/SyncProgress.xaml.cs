@@ -292,13 +292,13 @@ namespace BackupUtility
                     progressValue = 0;
                     if (global.SnycTotalFilescnt != 0)
                     {
-                        progressValue = ((float)global.CurTotalFilescnt / Convert.ToInt32(global.SnycTotalFilescnt)) * 100;
+                        progressValue = ((float)global.CurTotalFilescnt / global.SnycTotalFilescnt) * 100;
                         (sender as BackgroundWorker).ReportProgress((int)progressValue);
                     }
                     else
                         progressValue = 0;
                     System.Threading.Thread.Sleep(500);
-                } while ((global.CurTotalFilescnt < (ulong)Convert.ToInt32(global.SnycTotalFilescnt)) && (response.IsSuccess != true)
+                } while ((global.CurTotalFilescnt < global.SnycTotalFilescnt) && (response.IsSuccess != true)
                     && (global.isfailed != true) && (global.isbreak != true));
 
                 progressValue = 100;

@@ -108,11 +108,9 @@ namespace BackupUtility
                 return; 
             }
 
-            string s = textBox_worklabel.Text.ToString();
-
             // Rejects any character from Path.GetInvalidFileNameChars, not only those listed in
             // the message.
-            if (s.IndexOfAny(System.IO.Path.GetInvalidFileNameChars()) >= 0)
+            if (textBox_worklabel.Text.IndexOfAny(System.IO.Path.GetInvalidFileNameChars()) >= 0)
             {
                  if(@global.langue=="zh-TW")
                     Warn= "備份名稱有誤，不能有 // \\ * ? : \" < > |";
