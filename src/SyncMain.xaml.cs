@@ -121,11 +121,10 @@ namespace BackupUtility
                 foreach (DriveInfo drive in DriveInfo.GetDrives())
                 {
                     bs.BackupToDirectory = this.textBox_destination.Text;
-                    int p = -1;         //D:\Backup
                     // The root is everything up to and including the first backslash, so
                     // "D:\Backup" gives "D:\" to compare with DriveInfo.Name. A path with no
                     // backslash gives p = -1 and Remove(0), which matches no drive.
-                    p = bs.BackupToDirectory.IndexOf(@"\");
+                    int p = bs.BackupToDirectory.IndexOf(@"\");
                     if (bs.BackupToDirectory.Length > p + 1)
                     {
                         drivesname = bs.BackupToDirectory.Remove(p + 1);    //取D碟

@@ -111,9 +111,7 @@ namespace BackupUtility
             {
                 dt_end = DateTime.Now;
                 UInt64 dt_uspendtime = 0;
-                DateTime dt1 = new DateTime(dt_start.Ticks);
-                DateTime dt2 = new DateTime(dt_end.Ticks);
-                TimeSpan ts_s = dt1.Subtract(dt2).Duration();
+                TimeSpan ts_s = dt_start.Subtract(dt_end).Duration();
                 // Whole elapsed seconds with milliseconds dropped, e.g. 1 h 2 min 5 s gives 3725.
                 dt_uspendtime = (UInt64)(ts_s.Days * 60 * 60 * 24) + (UInt64)(ts_s.Hours * 3600) + (UInt64)(ts_s.Minutes * 60) + (UInt64)(ts_s.Seconds);
 
@@ -218,9 +216,7 @@ namespace BackupUtility
         private String DateDiff(DateTime DateTime1, DateTime DateTime2)
         {
             string dateDiff = null;
-            DateTime dt1 = new DateTime(DateTime1.Ticks);
-            DateTime dt2 = new DateTime(DateTime2.Ticks);
-            TimeSpan ts_s = dt1.Subtract(dt2).Duration();
+            TimeSpan ts_s = DateTime1.Subtract(DateTime2).Duration();
             if (global.langue == "zh-TW")
             {
                 dateDiff = ts_s.Days.ToString()

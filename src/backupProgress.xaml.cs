@@ -83,9 +83,8 @@ namespace BackupUtility
             label_descriptionV.Content = settingsInfo.BackupDescription;
             label_filesizeV.Content = settingsInfo.BackupFilesize;
             #region Disk size
-            int pos = -1;   //D:\Backup
             // Same drive-root derivation as in SyncMain: "D:\Backup" gives "D:\".
-            pos = settingsInfo.BackupToDirectory.IndexOf(@"\");
+            int pos = settingsInfo.BackupToDirectory.IndexOf(@"\");
             string drivesname;
             if (settingsInfo.BackupToDirectory.Length > pos + 1)
             {
@@ -160,9 +159,7 @@ namespace BackupUtility
             { 
                 dt_end = DateTime.Now;
                 ulong spentime_all = 0;
-                TimeSpan st = new TimeSpan(dt_start.Ticks);
-                TimeSpan et = new TimeSpan(dt_end.Ticks);
-                TimeSpan ts = st.Subtract(et).Duration();
+                TimeSpan ts = dt_start.Subtract(dt_end).Duration();
                 // Whole seconds since start. For example, 1 day 2 h 3 min 4 s gives 86400 + 7200 +
                 // 180 + 4 = 93784.
                 spentime_all = (ulong)ts.Days * 86400 + (ulong)ts.Hours * 3600 + (ulong)ts.Minutes * 60 + (ulong)ts.Seconds;
@@ -275,11 +272,7 @@ namespace BackupUtility
             // one includes days.
             String dateDiff = null;
 
-            TimeSpan ts1 = new TimeSpan(DateTime1.Ticks);
-
-            TimeSpan ts2 = new TimeSpan(DateTime2.Ticks);
-
-            TimeSpan ts = ts1.Subtract(ts2).Duration();
+            TimeSpan ts = DateTime1.Subtract(DateTime2).Duration();
             if (BackupUtility.global.langue == "zh-TW")
             {
                 dateDiff = ts.Days.ToString() + " 天 " + ts.Hours.ToString() + " 小時 " + ts.Minutes.ToString() + " 分鐘 " + ts.Seconds.ToString() + " 秒";
@@ -396,8 +389,7 @@ namespace BackupUtility
             this.button_pause.FontSize = 14;
             if (label == 0)
             {
-                int time = 0;
-                TimeSpan tmp = TimeSpan.FromSeconds(time);
+                TimeSpan tmp = TimeSpan.Zero;
                 string tip = tmp.ToString(@"hh' 小時 'mm' 分鐘 'ss' 秒'");
                 if (BackupUtility.global.langue == "zh-TW")
                 {
@@ -492,19 +484,12 @@ namespace BackupUtility
             {
                 BackupUtility.global.ispause = false;    
             }
-            System.Threading.WaitCallback callback = null;
-
-            if (callback == null)
-            {
-                callback = new System.Threading.WaitCallback(
+            System.Threading.ThreadPool.QueueUserWorkItem(
                     delegate(object o)
                     {
                         Pause_UI_update();
                         return;
                     });
-            }
-
-            System.Threading.ThreadPool.QueueUserWorkItem(callback);
         }
 
         private bool Pause_UI_update()

@@ -34,12 +34,10 @@ namespace BackupUtility
         public BackupMain()
         {
             this.InitializeComponent();
-            String Directory;
-            Directory = @"_BS";
-            if (!System.IO.Directory.Exists(Directory))
+            String directory = @"_BS";
+            if (!Directory.Exists(directory))
             {
-                DirectoryInfo di = new DirectoryInfo(Directory);
-                di.Create();
+                Directory.CreateDirectory(directory);
             }
             LoadBackupSets();
         }
@@ -99,7 +97,6 @@ namespace BackupUtility
                     // empty selection, so the details list is cleared here by hand.
                     LoadBackupSets();
                     List<backupiteminfo> WorkItem = new List<backupiteminfo>();
-                    WorkItem.Clear();
                     listView2.ItemsSource = WorkItem;   //清空info項
                 }
         
