@@ -24,14 +24,14 @@ namespace BackupUtility
             textBox_worklabel.Text = bs.BackupName;
             textBox_worklabel.IsReadOnly = true;
             textBox_description.Text = bs.BackupDescription;
-            @global.worklabel[0] = bs.BackupName;
-            @global.description[0] = bs.BackupDescription;
+            global.worklabel[0] = bs.BackupName;
+            global.description[0] = bs.BackupDescription;
             // A fresh 1024-slot list, so entries from an earlier task never remain; more than 1024
             // paths throw IndexOutOfRangeException.
-            @global.backuplist = new string[1024];
-            @global.backuppath[0] = bs.BackupToDirectory;
-            @global.backupfilecnt[0] = bs.BackupFilecnt;
-            @global.backupfilesize[0] = bs.BackupFilesize;
+            global.backuplist = new string[1024];
+            global.backuppath[0] = bs.BackupToDirectory;
+            global.backupfilecnt[0] = bs.BackupFilecnt;
+            global.backupfilesize[0] = bs.BackupFilesize;
 
             if (bs.BackupDirectories != null)
             {
@@ -42,7 +42,7 @@ namespace BackupUtility
                         break;
                     else
                     {
-                        @global.backuplist[i] = s;
+                        global.backuplist[i] = s;
                         i++;
                     }
                 }
@@ -57,7 +57,7 @@ namespace BackupUtility
                         break;
                     else
                     {
-                        @global.backuplist[i] = s;
+                        global.backuplist[i] = s;
                         i++;
                     }
                 }
@@ -80,11 +80,11 @@ namespace BackupUtility
 
             if (string.IsNullOrEmpty(textBox_worklabel.Text))
             { 
-                 if(@global.langue=="zh-TW")
+                 if(global.langue=="zh-TW")
                      Warn= "請輸入備份名稱";
-                 else if(@global.langue=="zh-CN")
+                 else if(global.langue=="zh-CN")
                      Warn = "请输入备份名称";
-                 else if(@global.langue=="en-US")
+                 else if(global.langue=="en-US")
                      Warn = "Please add a Task name";
                  else
                      Warn = "Please add a Task name";
@@ -95,11 +95,11 @@ namespace BackupUtility
             // Names of 180 characters or more are rejected; 179 is accepted.
             if(textBox_worklabel.Text.Length>=180)	
             {
-                if(@global.langue=="zh-TW")
+                if(global.langue=="zh-TW")
                     Warn= "備份名稱長度太長";
-                else if(@global.langue=="zh-CN")
+                else if(global.langue=="zh-CN")
                     Warn = "备份名称长度太长";
-                else if(@global.langue=="en-US")
+                else if(global.langue=="en-US")
                     Warn = "Task name length is too long.";
                 else
                     Warn = "Task name length is too long.";
@@ -112,11 +112,11 @@ namespace BackupUtility
             // the message.
             if (textBox_worklabel.Text.IndexOfAny(System.IO.Path.GetInvalidFileNameChars()) >= 0)
             {
-                 if(@global.langue=="zh-TW")
+                 if(global.langue=="zh-TW")
                     Warn= "備份名稱有誤，不能有 // \\ * ? : \" < > |";
-                else if(@global.langue=="zh-CN")
+                else if(global.langue=="zh-CN")
                     Warn = "备份名称有误，不能有 // \\ * ? : \" < > |";
-                else if(@global.langue=="en-US")
+                else if(global.langue=="en-US")
                     Warn = "Task name is incorrect.Can't have // \\ * ? : \" < > |";
                 else
                     Warn = "Task name is incorrect."; 
@@ -125,20 +125,20 @@ namespace BackupUtility
             }
 
             backupstep2 backupstep2Win;
-            if (@global.isloadfile == true)
+            if (global.isloadfile == true)
                 backupstep2Win = new backupstep2(bs);
             else
                 backupstep2Win = new backupstep2();
 
-            // Written only after every check has passed, so a rejected name never reaches @global.
-            @global.worklabel[0] = textBox_worklabel.Text;
-            @global.description[0] = textBox_description.Text;
+            // Written only after every check has passed, so a rejected name never reaches global.
+            global.worklabel[0] = textBox_worklabel.Text;
+            global.description[0] = textBox_description.Text;
             backupstep2Win.Owner = this;
             backupstep2Win.SetLocate(this.Top, this.Left);
             backupstep2Win.ShowDialog();
             // This page stays open unless page 2 or 3 finished, letting the user edit the name
             // again.
-            if(@global.isstep3final==true || @global.isstep2final==true)
+            if(global.isstep3final==true || global.isstep2final==true)
                 this.Close();
         }
     }
