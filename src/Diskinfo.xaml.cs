@@ -118,9 +118,9 @@ namespace BackupUtility
                 s_t = d.Name;
                 // The first character of the drive name, e.g. "E:\" gives 'E'.
                 char disk_letter = Convert.ToChar(s_t.Remove(1));
-                int ret = lpDLLCaltenoGetPhyno(disk_letter);
+                int phyno = lpDLLCaltenoGetPhyno(disk_letter);
                 float tmp = 0;
-                if (ret == item)
+                if (phyno == item)
                 {
 
                   v = (UInt64)d.AvailableFreeSpace;
@@ -227,28 +227,28 @@ namespace BackupUtility
           
             MemoryStream mMem = new System.IO.MemoryStream(c.makeChart2(Chart.PNG));
 
-            System.Windows.Media.Imaging.BitmapImage mStySourse = new System.Windows.Media.Imaging.BitmapImage();
-            mStySourse.BeginInit();
-            mStySourse.StreamSource = mMem;
-            mStySourse.EndInit();
-            mStySourse.Freeze();
+            System.Windows.Media.Imaging.BitmapImage chartSource = new System.Windows.Media.Imaging.BitmapImage();
+            chartSource.BeginInit();
+            chartSource.StreamSource = mMem;
+            chartSource.EndInit();
+            chartSource.Freeze();
             this.image1.BeginInit();
-            this.image1.Source = mStySourse;
+            this.image1.Source = chartSource;
             this.image1.EndInit();
         }
 
         public System.Windows.Media.Imaging.BitmapImage GenPieChartBitmap(string path)
         {
-            FileStream ImagFileStream = new FileStream(path, FileMode.Open);
-            System.Windows.Media.Imaging.BitmapImage ImgSourse = new System.Windows.Media.Imaging.BitmapImage();
-            ImgSourse.BeginInit();
-            ImgSourse.StreamSource = ImagFileStream;
+            FileStream imgFileStream = new FileStream(path, FileMode.Open);
+            System.Windows.Media.Imaging.BitmapImage imgSource = new System.Windows.Media.Imaging.BitmapImage();
+            imgSource.BeginInit();
+            imgSource.StreamSource = imgFileStream;
             // OnLoad makes EndInit read the whole file, which is why the stream can be closed
             // right after.
-            ImgSourse.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
-            ImgSourse.EndInit();
-            ImagFileStream.Close();
-            return ImgSourse;
+            imgSource.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
+            imgSource.EndInit();
+            imgFileStream.Close();
+            return imgSource;
         }
 
     }

@@ -41,8 +41,8 @@ namespace BackupUtility
         private void button_source_Click(object sender, RoutedEventArgs e)
         {
             System.Windows.Forms.FolderBrowserDialog folderBrowserDialog = new System.Windows.Forms.FolderBrowserDialog();
-            System.Windows.Forms.DialogResult openIresult = folderBrowserDialog.ShowDialog();
-            if (openIresult == System.Windows.Forms.DialogResult.OK)
+            System.Windows.Forms.DialogResult result = folderBrowserDialog.ShowDialog();
+            if (result == System.Windows.Forms.DialogResult.OK)
             {
                 string selectedPath = folderBrowserDialog.SelectedPath.Trim();
                 textBox_source.Text = selectedPath;
@@ -52,8 +52,8 @@ namespace BackupUtility
         private void button_destination_Click(object sender, RoutedEventArgs e)
         {
             System.Windows.Forms.FolderBrowserDialog folderBrowserDialog = new System.Windows.Forms.FolderBrowserDialog();
-            System.Windows.Forms.DialogResult openIresult = folderBrowserDialog.ShowDialog();
-            if (openIresult == System.Windows.Forms.DialogResult.OK)
+            System.Windows.Forms.DialogResult result = folderBrowserDialog.ShowDialog();
+            if (result == System.Windows.Forms.DialogResult.OK)
             {
                 string selectedPath = folderBrowserDialog.SelectedPath.Trim();
                 textBox_destination.Text = selectedPath;
@@ -70,7 +70,7 @@ namespace BackupUtility
 
            
             string tip;
-            ulong DiskspaceKB = 0;
+            ulong Diskspace = 0;
             bool check = false;
             string drivesname;
             if (String.IsNullOrEmpty(this.textBox_destination.Text))
@@ -144,7 +144,7 @@ namespace BackupUtility
                             check = true;
                             // DriveInfo reports this value in bytes, taking any per-user disk
                             // quota into account.
-                            DiskspaceKB = (ulong)(drive.AvailableFreeSpace);
+                            Diskspace = (ulong)(drive.AvailableFreeSpace);
                         }
                     }
 
@@ -170,7 +170,7 @@ namespace BackupUtility
                 backup.BackupFilescnt(bs);
 
                 // An equal size passes. Only a strictly larger total is refused.
-                if (backup.TotalFilesSize <= DiskspaceKB)  //計算來源路徑的檔案檢大小 < 磁碟大小
+                if (backup.TotalFilesSize <= Diskspace)  //計算來源路徑的檔案檢大小 < 磁碟大小
                 {
 
                 }

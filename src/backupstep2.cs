@@ -254,13 +254,13 @@ namespace BackupUtility
 
         private void button_addfile_Click(object sender, RoutedEventArgs e)
         {
-            System.Windows.Forms.OpenFileDialog openFolderDlg = new System.Windows.Forms.OpenFileDialog();
-            openFolderDlg.Multiselect = true;
-            openFolderDlg.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-            System.Windows.Forms.DialogResult result = openFolderDlg.ShowDialog();
+            System.Windows.Forms.OpenFileDialog openFileDlg = new System.Windows.Forms.OpenFileDialog();
+            openFileDlg.Multiselect = true;
+            openFileDlg.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            System.Windows.Forms.DialogResult result = openFileDlg.ShowDialog();
             if (result == System.Windows.Forms.DialogResult.OK )
             {
-                foreach (string file in openFolderDlg.FileNames)
+                foreach (string file in openFileDlg.FileNames)
                 {
                     listView_filelist.Items.Add(file);
                     bs2.BackupFiles.Add(file);
