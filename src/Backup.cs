@@ -100,7 +100,7 @@ namespace BackupUtility
         }
 
         /// <summary>
-        /// Counts the files that SyncFiles will copy into global.SnycTotalFilescnt, and into
+        /// Counts the files that SyncFiles will copy into global.SyncTotalFilescnt, and into
         /// BackupFilecnt and longBackupFilesize, which SyncProgress reads for the remaining time.
         /// </summary>
         public void SyncFilescnt(BackupSetInfo info)
@@ -111,7 +111,7 @@ namespace BackupUtility
             {
                 size += (UInt64)new FileInfo(file).Length;
             }
-            global.SnycTotalFilescnt = (ulong)files.Count;
+            global.SyncTotalFilescnt = (ulong)files.Count;
             info.BackupFilecnt = files.Count.ToString();
             info.longBackupFilesize = size;
         }
@@ -130,7 +130,7 @@ namespace BackupUtility
         }
 
         /// <summary>
-        /// D2H (isSDsymcAll true) takes every file under the source. H2D takes only those missing
+        /// D2H (isSDsyncAll true) takes every file under the source. H2D takes only those missing
         /// at the destination or differing there in length or last write time.
         /// </summary>
         List<string> FilesToSync(BackupSetInfo info)
@@ -140,7 +140,7 @@ namespace BackupUtility
             {
                 FileInfo source = new FileInfo(file);
                 FileInfo target = new FileInfo(SyncTarget(info, file));
-                if (global.isSDsymcAll || !target.Exists || target.Length != source.Length
+                if (global.isSDsyncAll || !target.Exists || target.Length != source.Length
                     || target.LastWriteTimeUtc != source.LastWriteTimeUtc)
                 {
                     files.Add(file);

@@ -6,7 +6,7 @@ using System.Windows;
 namespace BackupUtility
 {
     /// <summary>
-    /// Switches the language: the thread's culture, the saved setting that SetLangueIyem reads at
+    /// Switches the language: the thread's culture, the saved setting that SetLangueItem reads at
     /// the next start, and the string dictionary that every window's FindResource reads.
     /// </summary>
     public class CulturesHelper

@@ -42,7 +42,7 @@ namespace BackupUtility
             // Setting comboBox1.SelectedIndex raises comboBox1_SelectionChanged, which applies the
             // culture before any resource text is read. global.isstart is still false, so that
             // handler skips Window_Diskinfo, which is not created until below.
-            SetLangueIyem();
+            SetLangueItem();
 
             Window_BackupMain = new BackupMain();
             Window_SyncMain = new SyncMain();
@@ -59,7 +59,7 @@ namespace BackupUtility
                 if (ret)
                     break;
             }
-            SetLangueIyem();
+            SetLangueItem();
             // The tool must not run without the device. The message text comes from the language
             // chosen above, and Exit ends the process at once.
             if (!ret) 
@@ -77,7 +77,7 @@ namespace BackupUtility
         /// reuse the saved culture. Only zh-TW, zh-CN and en-US select a combo entry; any other
         /// culture leaves global.langue and the selection unchanged.
         /// </summary>
-        private void SetLangueIyem()
+        private void SetLangueItem()
         {
             CultureInfo ci = Properties.Settings.Default.DefaultCulture;
             if (!Properties.Settings.Default.initialLangue)

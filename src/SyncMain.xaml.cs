@@ -24,7 +24,7 @@ namespace BackupUtility
         {
             InitializeComponent();
             // The window starts in D2H mode, the same state that button_D2H_Click sets.
-            global.isSDsymcAll = true;
+            global.isSDsyncAll = true;
             button_H2D.IsDefault = false;
             button_D2H.IsDefault = true;
         }
@@ -204,12 +204,12 @@ namespace BackupUtility
         }
 
         /// <summary>
-        /// H2D clears isSDsymcAll and makes its own button the Enter-key default. Only this mode
+        /// H2D clears isSDsyncAll and makes its own button the Enter-key default. Only this mode
         /// shows the syntip notice.
         /// </summary>
         private void button_H2D_Click(object sender, RoutedEventArgs e)
         {
-            BackupUtility.global.isSDsymcAll = false;
+            BackupUtility.global.isSDsyncAll = false;
             button_H2D.IsDefault = true;
             button_D2H.IsDefault = false;
             string strMsg = this.FindResource("syntip").ToString();
@@ -218,7 +218,7 @@ namespace BackupUtility
 
         private void button_D2H_Click(object sender, RoutedEventArgs e)
         {
-            BackupUtility.global.isSDsymcAll = true;
+            BackupUtility.global.isSDsyncAll = true;
             button_H2D.IsDefault = false;
             button_D2H.IsDefault = true;
         }

@@ -34,14 +34,14 @@ namespace BackupUtility
         private ulong curTotalFilesSize = 0;
 
         /// <summary>
-        /// The hidden, zero-size H2D and D2H buttons exist only so that global.isSDsymcAll can
+        /// The hidden, zero-size H2D and D2H buttons exist only so that global.isSDsyncAll can
         /// decide which of them is the default button that Enter activates.
         /// </summary>
         public SyncProgress(BackupSetInfo SettingsInfoOf)
         {
             InitializeComponent();
             this.settingsInfo = SettingsInfoOf;
-            if (global.isSDsymcAll == true)
+            if (global.isSDsyncAll == true)
             {
                 button_H2D.IsDefault = false;
                 button_D2H.IsDefault = true;
@@ -286,15 +286,15 @@ namespace BackupUtility
                 do
                 {
                     progressValue = 0;
-                    if (global.SnycTotalFilescnt != 0)
+                    if (global.SyncTotalFilescnt != 0)
                     {
-                        progressValue = ((float)global.CurTotalFilescnt / global.SnycTotalFilescnt) * 100;
+                        progressValue = ((float)global.CurTotalFilescnt / global.SyncTotalFilescnt) * 100;
                         (sender as BackgroundWorker).ReportProgress((int)progressValue);
                     }
                     else
                         progressValue = 0;
                     System.Threading.Thread.Sleep(500);
-                } while ((global.CurTotalFilescnt < global.SnycTotalFilescnt) && (response.IsSuccess != true)
+                } while ((global.CurTotalFilescnt < global.SyncTotalFilescnt) && (response.IsSuccess != true)
                     && (global.isfailed != true) && (global.isbreak != true));
 
                 progressValue = 100;

@@ -21,10 +21,10 @@ namespace BackupUtility
         public static ulong CurTotalFilescnt;
         public static bool ispause;
         public static string langue;
-        public static bool isSDsymcAll;
+        public static bool isSDsyncAll;
         public static bool isbreak;
         public static bool isfailed;
-        public static ulong SnycTotalFilescnt;
+        public static ulong SyncTotalFilescnt;
         public static bool isstart;
 
     }

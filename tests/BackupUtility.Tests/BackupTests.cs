@@ -27,7 +27,7 @@ namespace BackupUtility.Tests
             global.ispause = false;
             global.isbreak = false;
             global.isfailed = false;
-            global.isSDsymcAll = true;
+            global.isSDsyncAll = true;
         }
 
         public void Dispose()
@@ -139,7 +139,7 @@ namespace BackupUtility.Tests
             BackupResponseInfo response = backup.SyncFiles(info);
 
             Assert.True(response.IsSuccess);
-            Assert.Equal(2UL, global.SnycTotalFilescnt);
+            Assert.Equal(2UL, global.SyncTotalFilescnt);
             Assert.Equal("2", info.BackupFilecnt);
             Assert.Equal(11UL, info.longBackupFilesize);
             Assert.Equal("bravo!", File.ReadAllText(Path.Combine(root, "device", "Sub", "b.txt")));
@@ -157,14 +157,14 @@ namespace BackupUtility.Tests
             File.SetLastWriteTimeUtc(changed, File.GetLastWriteTimeUtc(unchanged).AddMinutes(1));
             File.WriteAllText(Path.Combine(root, "device", "a.txt"), "ALPHA");
             File.SetLastWriteTimeUtc(Path.Combine(root, "device", "a.txt"), File.GetLastWriteTimeUtc(unchanged));
-            global.isSDsymcAll = false;
+            global.isSDsyncAll = false;
             global.CurTotalFilescnt = 0;
 
             backup.SyncFilescnt(info);
             BackupResponseInfo response = backup.SyncFiles(info);
 
             Assert.True(response.IsSuccess);
-            Assert.Equal(1UL, global.SnycTotalFilescnt);
+            Assert.Equal(1UL, global.SyncTotalFilescnt);
             Assert.Equal(12UL, info.longBackupFilesize);
             Assert.Equal(1UL, global.CurTotalFilescnt);
             Assert.Equal("bravo, again", File.ReadAllText(Path.Combine(root, "device", "Sub", "b.txt")));
