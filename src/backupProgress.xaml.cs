@@ -334,7 +334,7 @@ namespace BackupUtility
             response = backup.BackupFiles(settingsInfo);
             if (response.IsSuccess == true)
             {
-                // The one-second wait comes before the final UI update, per the original note.
+                // The one-second wait comes before the final UI update.
                 System.Threading.Thread.Sleep(1000);    //wait for disckspace update
                 if (this.Dispatcher.CheckAccess() == false)
                 {
