@@ -285,14 +285,11 @@ namespace BackupUtility
 
                 do
                 {
-                    progressValue = 0;
                     if (global.SyncTotalFilescnt != 0)
                     {
                         progressValue = ((float)global.CurTotalFilescnt / global.SyncTotalFilescnt) * 100;
                         (sender as BackgroundWorker).ReportProgress((int)progressValue);
                     }
-                    else
-                        progressValue = 0;
                     System.Threading.Thread.Sleep(500);
                 } while ((global.CurTotalFilescnt < global.SyncTotalFilescnt) && (response.IsSuccess != true)
                     && (global.isfailed != true) && (global.isbreak != true));

@@ -310,7 +310,6 @@ namespace BackupUtility
             float progress;
             do
             {
-                progress = 0.0f;
                 // The float cast keeps the ratio from truncating to zero. For example, 30 of 120
                 // files gives 25.
                 progress = ((float)BackupUtility.global.CurTotalFilescnt / Convert.ToInt32(settingsInfo.BackupFilecnt)) * 100;
