@@ -135,8 +135,8 @@ namespace BackupUtility
             timer.Interval = 1000;
             timer.Elapsed += new System.Timers.ElapsedEventHandler(timer_Elapsed);
             timer.Start();
-            // These flags are cleared before the worker starts, because the copy thread and RunBackup()
-            // read them.
+            // These flags are cleared before the worker starts, because the copy thread and
+            // RunBackup() read them.
             BackupUtility.global.isbreak = false;
             BackupUtility.global.isfailed = false;
             worker.WorkerReportsProgress = true;
